@@ -343,11 +343,11 @@ public sealed class PlaybackService : IPlaybackService
             case ThreeDMode.AnaglyphRedCyan:
                 media.AddOption(":video-filter=anaglyph");
                 break;
-            case ThreeDMode.SideBySideHalf:
+            case ThreeDMode.LeftEyeOnly:
                 media.AddOption(":video-filter=croppadd");
                 media.AddOption(":croppadd-cropright=50%");
                 break;
-            case ThreeDMode.SideBySideHalfRight:
+            case ThreeDMode.RightEyeOnly:
                 media.AddOption(":video-filter=croppadd");
                 media.AddOption(":croppadd-cropleft=50%");
                 break;
@@ -359,10 +359,10 @@ public sealed class PlaybackService : IPlaybackService
         // "0" and null both reset to the source aspect.
         MediaPlayer.AspectRatio = aspectRatio switch
         {
-            VideoAspectRatio.Wide16x9 => "16:9",
-            VideoAspectRatio.Classic4x3 => "4:3",
-            VideoAspectRatio.Cinematic21x9 => "21:9",
-            VideoAspectRatio.Original => "0",
+            VideoAspectRatio.Ratio16x9 => "16:9",
+            VideoAspectRatio.Ratio4x3 => "4:3",
+            VideoAspectRatio.Ratio21x9 => "21:9",
+            VideoAspectRatio.Default => "0",
             _ => null
         };
     }
@@ -371,9 +371,9 @@ public sealed class PlaybackService : IPlaybackService
     {
         MediaPlayer.CropGeometry = crop switch
         {
-            VideoCropMode.Crop16x9 => "16:9",
-            VideoCropMode.Crop4x3 => "4:3",
-            VideoCropMode.CropSquare => "1:1",
+            VideoCropMode.Ratio16x9 => "16:9",
+            VideoCropMode.Ratio4x3 => "4:3",
+            VideoCropMode.Square1x1 => "1:1",
             _ => null
         };
     }

@@ -69,7 +69,7 @@ public sealed class PlaylistService : MediaPlayer.Core.IPlaylistService {
         return new MediaItem {
             Source = source,
             Title = network ? source : Path.GetFileNameWithoutExtension(source),
-            Kind = network ? MediaSourceKind.Network : MediaSourceKind.File
+            Kind = network ? MediaSourceKind.NetworkStream : MediaSourceKind.File
         };
     }
 }

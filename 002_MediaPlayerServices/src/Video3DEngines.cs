@@ -5,7 +5,7 @@ using MediaPlayer.Models;
 namespace MediaPlayer.Services;
 
 /// <summary>
-/// Reports AnaglyphRedCyanSafe as the only supported capability.
+/// Reports RedCyanAnaglyph as the only supported capability.
 /// </summary>
 public sealed class LibVlcVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
     private readonly IPlaybackService _playback;
@@ -17,12 +17,12 @@ public sealed class LibVlcVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
     }
 
     public bool Supports(Video3DCapability capability) {
-        return capability == Video3DCapability.AnaglyphRedCyanSafe;
+        return capability == Video3DCapability.RedCyanAnaglyph;
     }
 
     public Video3DResult Apply(ThreeDSettings settings) {
         // Simulated depth counts as unavailable even when the mode itself is supported.
-        bool unavailable = settings.Simulated3D || settings.Mode is ThreeDMode.SideBySide or ThreeDMode.TopBottom or ThreeDMode.FieldSequential or ThreeDMode.Auto;
+        bool unavailable = settings.Simulated3D || settings.Mode is ThreeDMode.SideBySide or ThreeDMode.TopBottom;
         if (unavailable) {
             // The filter is turned off before returning, so a mode refused here leaves no earlier
             // filter active. A failure at this step is only logged at debug level, and the refusal
@@ -68,11 +68,11 @@ public sealed class LibVlcVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
 
         // The input type is checked before the mode, so SBS input reports the SBS message even in
         // TopBottom mode.
-        if (settings.InputType == ThreeDInputType.SBS || settings.Mode == ThreeDMode.SideBySide) {
+        if (settings.InputType == ThreeDInputType.SideBySide || settings.Mode == ThreeDMode.SideBySide) {
             return "SBS 3D requires the shader 3D engine. Current LibVLC/WPF backend cannot combine stereo frames live.";
         }
 
-        if (settings.InputType == ThreeDInputType.TAB || settings.Mode == ThreeDMode.TopBottom) {
+        if (settings.InputType == ThreeDInputType.TopBottom || settings.Mode == ThreeDMode.TopBottom) {
             return "Top-Bottom 3D requires the shader 3D engine. Current LibVLC/WPF backend cannot combine stereo frames live.";
         }
 
