@@ -171,7 +171,8 @@ public sealed class PlaybackService : IPlaybackService
             throw new FileNotFoundException("Subtitle file was not found.", filePath);
         }
 
-        InvokeIfExists(MediaPlayer, "AddSlave", MediaSlaveType.Subtitle, filePath, true);
+        // AddSlave takes a URI (file:///...), not a plain path.
+        InvokeIfExists(MediaPlayer, "AddSlave", MediaSlaveType.Subtitle, new Uri(Path.GetFullPath(filePath)).AbsoluteUri, true);
         return Task.CompletedTask;
     }
 
@@ -522,16 +523,13 @@ public sealed class PlaybackService : IPlaybackService
 
     /// <summary>
     /// The equalizer is created through reflection and disposed right after it is handed to the
-    /// player. If Create is not found, equalizer settings are skipped.
+    /// player. If Create is not found, the equalizer is built with its constructor.
     /// </summary>
     private void ApplyEqualizer(AudioSettings settings)
     {
         var type = typeof(Equalizer);
         var create = type.GetMethod("Create", BindingFlags.Static | BindingFlags.Public);
-        if (create?.Invoke(null, null) is not IDisposable equalizer)
-        {
-            return;
-        }
+        var equalizer = create?.Invoke(null, null) as IDisposable ?? new Equalizer();
 
         try
         {
