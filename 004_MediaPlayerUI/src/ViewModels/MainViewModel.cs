@@ -9,6 +9,7 @@ using MediaPlayer.Helpers;
 using MediaPlayer.Models;
 using MediaPlayer.Settings;
 using MediaPlayer.UI.Rendering3D;
+using IVideo3DEngine = MediaPlayer.Core.IVideo3DEngine;
 using ThreeDMode = MediaPlayer.Models.ThreeDMode;
 
 namespace MediaPlayer.UI.ViewModels;
@@ -370,7 +371,7 @@ public sealed class MainViewModel : ObservableObject
             return "pack://application:,,,/Assets/ReachVideoStudioLogo.png";
         }
     }
-    public bool IsDepthControlEnabled => _video3DEngine.Supports(MediaPlayer.Models.Video3DCapability.Depthmap);
+    public bool IsDepthControlEnabled => _video3DEngine.Supports(MediaPlayer.Models.Video3DCapability.DepthAdjustment);
     public string ThreeDStatusText => _video3DEngine.GetStatus(ThreeDSettings);
     /// <summary>
     /// On a real change, this rewrites the 3D status texts and mirrors the new status message into
@@ -1648,7 +1649,7 @@ public sealed class MainViewModel : ObservableObject
 
     private void ReportUnsupportedVideoTransforms()
     {
-        if (VideoAdjustments.Rotation != VideoRotation.None || VideoAdjustments.FlipHorizontal || VideoAdjustments.FlipVertical)
+        if (VideoAdjustments.Rotation != VideoRotation.Rotate0 || VideoAdjustments.FlipHorizontal || VideoAdjustments.FlipVertical)
         {
             StatusText = "Rotate/flip are experimental: LibVLCSharp.WPF does not expose safe live transform controls.";
         }
@@ -1739,7 +1740,7 @@ public sealed class MainViewModel : ObservableObject
             Title = isNetwork ? source : Path.GetFileNameWithoutExtension(source),
             Kind = isNetwork
                 ? MediaSourceKind.NetworkStream
-                : isIso ? MediaSourceKind.Disc : MediaSourceKind.File
+                : isIso ? MediaSourceKind.Iso : MediaSourceKind.File
         };
     }
 }
