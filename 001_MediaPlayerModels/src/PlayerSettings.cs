@@ -36,6 +36,7 @@ public sealed class VideoAdjustments
     public VideoRotation Rotation { get; set; } = VideoRotation.Rotate0;
     public bool FlipHorizontal { get; set; }
     public bool FlipVertical { get; set; }
+    public bool Deinterlace { get; set; }
 }
 
 public sealed class AudioSettings

@@ -189,6 +189,8 @@ public sealed class PlaybackService : IPlaybackService
         ApplyAspectRatio(adjustments.AspectRatio);
         ApplyCrop(adjustments.Crop);
         ApplyZoom(adjustments.Zoom);
+        // null switches the deinterlace filter off.
+        MediaPlayer.SetDeinterlace(adjustments.Deinterlace ? "blend" : null);
         _logger.LogDebug("Applied video adjustments including sharpness {Sharpness} and color temperature {Temperature}K",
             adjustments.Sharpness,
             adjustments.ColorTemperature);

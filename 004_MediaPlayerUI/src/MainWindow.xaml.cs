@@ -31,14 +31,20 @@ public partial class MainWindow : Window
         InitializeComponent();
         _viewModel = viewModel;
         DataContext = viewModel;
-        // Whenever either 3D status text changes, the 3D button goes back to its default look.
+        // Whenever either 3D status text changes, the 3D button goes back to its default look. The
+        // loaded settings place the window; they may have arrived before this handler was added.
         _viewModel.PropertyChanged += (_, args) =>
         {
             if (args.PropertyName is nameof(MainViewModel.ThreeDStatusText) or nameof(MainViewModel.ThreeDRenderStatusText))
             {
                 SetThreeDButtonActive(false);
             }
+            else if (args.PropertyName == nameof(MainViewModel.Settings))
+            {
+                ApplyWindowSettings();
+            }
         };
+        ApplyWindowSettings();
         // Side panels auto-hide 3 seconds after the last show or pointer leave. The tick re-checks
         // hover, compact modes and pinning because any of them may have changed while the timer
         // ran.
@@ -51,6 +57,23 @@ public partial class MainWindow : Window
                 HideSidePanels();
             }
         };
+    }
+
+    /// <summary>
+    /// Puts the window where SaveWindowAsync left it, when positions are remembered, and applies
+    /// always-on-top.
+    /// </summary>
+    private void ApplyWindowSettings()
+    {
+        var settings = _viewModel.Settings;
+        Topmost = settings.AlwaysOnTop;
+        if (settings.RememberWindowPosition)
+        {
+            Left = settings.WindowLeft;
+            Top = settings.WindowTop;
+            Width = settings.WindowWidth;
+            Height = settings.WindowHeight;
+        }
     }
 
     private void WindowLoaded(object sender, RoutedEventArgs e)
