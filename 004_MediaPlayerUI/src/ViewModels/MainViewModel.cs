@@ -40,6 +40,11 @@ public sealed class MainViewModel : ObservableObject
     /// is not sent to SeekAsync as a user seek.
     /// </summary>
     private bool _isInternalPositionUpdate;
+    /// <summary>
+    /// Set once the end of the current item has been acted on, and cleared when the player leaves
+    /// the Ended state, so each end starts one repeat however many events and ticks report it.
+    /// </summary>
+    private bool _isMediaEndHandled;
     private MediaItem? _selectedItem;
     private string _searchText = string.Empty;
     private string _statusText = "Ready";
@@ -1034,9 +1039,7 @@ public sealed class MainViewModel : ObservableObject
         Settings.DefaultPlaybackSpeed = SelectedPlaybackSpeed;
         AudioSettings.VolumeBoost = Math.Clamp(Settings.DefaultVolume, 0, 300);
         Settings.LastVolume = AudioSettings.VolumeBoost;
-        // The code after this await touches bound properties and theme resources, yet
-        // ConfigureAwait(false) does not promise a return to the UI thread.
-        await _settingsService.SaveAsync(Settings).ConfigureAwait(false);
+        await _settingsService.SaveAsync(Settings).ConfigureAwait(true);
         ApplyTheme();
         NotifyImageSkinProperties();
         ApplyAudioSettings();
@@ -1507,7 +1510,16 @@ public sealed class MainViewModel : ObservableObject
 
     private void ToggleTheme()
     {
-        Settings.Theme = Settings.Theme == ThemeMode.Dark ? ThemeMode.Light : ThemeMode.Dark;
+        // ApplyPreset sets Theme: the light preset from dark, the default preset (Reset) from light.
+        if (Settings.Theme == ThemeMode.Dark)
+        {
+            SkinService.ApplyPreset(Settings, "Light Simple");
+        }
+        else
+        {
+            SkinService.Reset(Settings);
+        }
+
         ApplyTheme();
     }
 
@@ -1538,6 +1550,7 @@ public sealed class MainViewModel : ObservableObject
 
     private void RefreshPlaybackState()
     {
+        HandleMediaEnd();
         if (_playback.Current is not null && _playback.Length > 0)
         {
             _playback.Current.Duration = TimeSpan.FromMilliseconds(_playback.Length);
@@ -1560,6 +1573,35 @@ public sealed class MainViewModel : ObservableObject
         OnPropertyChanged(nameof(CurrentTitle));
         OnPropertyChanged(nameof(CurrentMediaSource));
         RefreshTrackLists();
+    }
+
+    /// <summary>
+    /// At the end of the current item, One plays it again from the start, All plays the next item
+    /// as Next does, and None leaves playback stopped.
+    /// </summary>
+    private void HandleMediaEnd()
+    {
+        if (_playback.MediaPlayer.State != VLCState.Ended)
+        {
+            _isMediaEndHandled = false;
+            return;
+        }
+
+        if (_isMediaEndHandled)
+        {
+            return;
+        }
+
+        _isMediaEndHandled = true;
+        if (RepeatMode == PlaybackRepeatMode.One && _currentItem is not null)
+        {
+            SelectedItem = _currentItem;
+            _ = PlaySelectedAsync();
+        }
+        else if (RepeatMode == PlaybackRepeatMode.All)
+        {
+            _ = PlayNextAsync();
+        }
     }
 
     /// <summary>
