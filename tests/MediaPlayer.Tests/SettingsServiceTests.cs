@@ -5,9 +5,8 @@ namespace MediaPlayer.Tests;
 
 /// <summary>
 /// On Linux the application data folder follows XDG_CONFIG_HOME, which each test points at its own
-/// temp folder; the collection keeps these tests from running beside others that read it.
+/// temp folder.
 /// </summary>
-[Collection("Application data")]
 public sealed class SettingsServiceTests : IDisposable
 {
     private readonly TempFolder _temp = new();
