@@ -18,24 +18,10 @@ public sealed class PlaybackServiceTests : IDisposable
         _temp.Dispose();
     }
 
-    private async Task<MediaItem> OpenClipAsync(PlaybackService playback, bool pause = true)
-    {
-        var item = new MediaItem { Title = "clip", Source = TestMedia.WriteY4m(_temp.File("clip.y4m"), 64, 48, 25, 250) };
-        await playback.OpenAsync(item);
-        await TestMedia.WaitFor(() => playback.IsPlaying && playback.Length > 0);
-        if (pause)
-        {
-            await playback.PauseAsync();
-            await TestMedia.WaitFor(() => playback.MediaPlayer.State == LibVLCSharp.Shared.VLCState.Paused);
-        }
-
-        return item;
-    }
-
     [Fact]
     public async Task OpenPlaysALocalFileAndReportsItsInformation()
     {
-        await OpenClipAsync(_playback, pause: false);
+        await TestMedia.OpenClipAsync(_playback, _temp);
         await TestMedia.WaitFor(() => _playback.GetMediaInformation().Resolution != "Unknown");
 
         var info = _playback.GetMediaInformation();
@@ -50,7 +36,7 @@ public sealed class PlaybackServiceTests : IDisposable
     [Fact]
     public async Task RelativeSeeksStayWithinTheClip()
     {
-        await OpenClipAsync(_playback);
+        await TestMedia.OpenClipAsync(_playback, _temp, pause: true);
 
         await _playback.SeekRelativeAsync(TimeSpan.FromSeconds(-30));
         await TestMedia.WaitFor(() => _playback.Time == 0);
@@ -64,7 +50,7 @@ public sealed class PlaybackServiceTests : IDisposable
     [Fact]
     public async Task SnapshotIsWrittenIntoAFolderItCreates()
     {
-        await OpenClipAsync(_playback);
+        await TestMedia.OpenClipAsync(_playback, _temp, pause: true);
         var path = Path.Combine(_temp.Path, "shots", "deeper", "snap.png");
 
         await _playback.TakeSnapshotAsync(path);
@@ -76,10 +62,9 @@ public sealed class PlaybackServiceTests : IDisposable
     public async Task SubtitleFromAPathAddsATrackAndStopsCleanly()
     {
         var playback = new PlaybackService(NullLogger<PlaybackService>.Instance);
-        await OpenClipAsync(playback);
+        await TestMedia.OpenClipAsync(playback, _temp, pause: true);
         await Assert.ThrowsAsync<FileNotFoundException>(() => playback.AddSubtitleAsync(_temp.File("missing.srt")));
-        var srt = _temp.File("clip.srt");
-        await File.WriteAllTextAsync(srt, "1\n00:00:00,000 --> 00:00:09,000\nHello\n\n");
+        var srt = TestMedia.WriteSrt(_temp.File("clip.srt"));
 
         await playback.AddSubtitleAsync(srt);
 
@@ -91,7 +76,7 @@ public sealed class PlaybackServiceTests : IDisposable
     [Fact]
     public async Task AudioAndSubtitleSettingsReachThePlayer()
     {
-        await OpenClipAsync(_playback);
+        await TestMedia.OpenClipAsync(_playback, _temp, pause: true);
 
         _playback.ApplyAudioSettings(new AudioSettings { PlaybackSpeed = 9, AudioDelayMs = 250 });
         Assert.Equal(4f, _playback.MediaPlayer.Rate);
@@ -99,8 +84,7 @@ public sealed class PlaybackServiceTests : IDisposable
         _playback.ApplyAudioSettings(new AudioSettings { PlaybackSpeed = 0.1 });
         Assert.Equal(0.25f, _playback.MediaPlayer.Rate);
 
-        var srt = _temp.File("clip.srt");
-        await File.WriteAllTextAsync(srt, "1\n00:00:00,000 --> 00:00:09,000\nHello\n\n");
+        var srt = TestMedia.WriteSrt(_temp.File("clip.srt"));
         await _playback.AddSubtitleAsync(srt);
         await TestMedia.WaitFor(() => _playback.MediaPlayer.Spu != -1);
         _playback.ApplySubtitleSettings(new SubtitleSettings { Enabled = false, DelayMs = -300 });

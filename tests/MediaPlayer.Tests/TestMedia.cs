@@ -1,5 +1,8 @@
 using System.Diagnostics;
 using System.Text;
+using LibVLCSharp.Shared;
+using MediaPlayer.Models;
+using MediaPlayer.Services;
 
 namespace MediaPlayer.Tests;
 
@@ -26,6 +29,33 @@ public static class TestMedia
             stream.Write(frame);
         }
 
+        return path;
+    }
+
+    /// <summary>
+    /// Writes a ten-second clip into the folder, opens it and waits until it plays with a known
+    /// length; paused on request. Returns the clip's path.
+    /// </summary>
+    public static async Task<string> OpenClipAsync(PlaybackService playback, TempFolder temp, bool pause = false)
+    {
+        var source = WriteY4m(temp.File("clip.y4m"), 64, 48, 25, 250);
+        await playback.OpenAsync(new MediaItem { Title = "clip", Source = source });
+        await WaitFor(() => playback.IsPlaying && playback.Length > 0);
+        if (pause)
+        {
+            await playback.PauseAsync();
+            await WaitFor(() => playback.MediaPlayer.State == VLCState.Paused);
+        }
+
+        return source;
+    }
+
+    /// <summary>
+    /// Writes a subtitle file with one cue over the first nine seconds.
+    /// </summary>
+    public static string WriteSrt(string path)
+    {
+        File.WriteAllText(path, "1\n00:00:00,000 --> 00:00:09,000\nHello\n\n");
         return path;
     }
 

@@ -23,9 +23,7 @@ public sealed class Video3DEngineTests : IDisposable
     [Fact]
     public async Task AnaglyphReopensTheCurrentItemNearItsTimeAndOtherModesAreRefused()
     {
-        var source = TestMedia.WriteY4m(_temp.File("clip.y4m"), 64, 48, 25, 250);
-        await _playback.OpenAsync(new MediaItem { Title = "clip", Source = source });
-        await TestMedia.WaitFor(() => _playback.IsPlaying && _playback.Length > 0);
+        var source = await TestMedia.OpenClipAsync(_playback, _temp);
         _playback.MediaPlayer.Time = 5000;
         await TestMedia.WaitFor(() => _playback.Time >= 5000);
         var before = LoadedMedia;
