@@ -359,13 +359,12 @@ public sealed class PlaybackService : IPlaybackService
 
     private void ApplyAspectRatio(VideoAspectRatio aspectRatio)
     {
-        // "0" and null both reset to the source aspect.
+        // null resets to the source aspect; libvlc ignores "0".
         MediaPlayer.AspectRatio = aspectRatio switch
         {
             VideoAspectRatio.Ratio16x9 => "16:9",
             VideoAspectRatio.Ratio4x3 => "4:3",
             VideoAspectRatio.Ratio21x9 => "21:9",
-            VideoAspectRatio.Default => "0",
             _ => null
         };
     }

@@ -101,6 +101,7 @@ public sealed class PlaybackServiceTests : IDisposable
         Assert.Equal(4f, _playback.MediaPlayer.Scale);
 
         _playback.ApplyVideoAdjustments(new VideoAdjustments { Zoom = 0 });
+        Assert.Null(_playback.MediaPlayer.AspectRatio);
         Assert.Null(_playback.MediaPlayer.CropGeometry);
         Assert.Equal(0.25f, _playback.MediaPlayer.Scale);
     }
