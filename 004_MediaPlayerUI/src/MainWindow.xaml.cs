@@ -348,7 +348,11 @@ public partial class MainWindow : Window
 
         // This runs from PreviewKeyDown, so it fires before the focused control. Setting Handled
         // stops Space and the arrow keys from also acting on that control.
-        if (e.Key == System.Windows.Input.Key.Space)
+        if (e.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase)
+        {
+            // Keys typed into a text box reach it, so the single-key shortcuts are skipped there.
+        }
+        else if (e.Key == System.Windows.Input.Key.Space)
         {
             _viewModel.PlayPauseCommand.Execute(null);
             e.Handled = true;
@@ -390,9 +394,9 @@ public partial class MainWindow : Window
         }
 
         // This is a separate check rather than part of the chain above, so F11 and Alt+Enter are
-        // tested on every key press.
+        // tested on every key press. With Alt held, WPF reports the key in SystemKey.
         if (e.Key == System.Windows.Input.Key.F11 ||
-            (e.Key == System.Windows.Input.Key.Enter && System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Alt)))
+            (e.SystemKey == System.Windows.Input.Key.Enter && System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Alt)))
         {
             ToggleFullscreen();
             e.Handled = true;

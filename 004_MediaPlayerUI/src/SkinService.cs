@@ -283,6 +283,9 @@ public static class SkinService
     private static void SetColor(ResourceDictionary resources, string key, string value)
     {
         resources[key] = ToColor(value);
+        // A brush in Application resources does not follow a replaced colour resource, so the
+        // matching "...Brush" key (AccentColor -> AccentBrush) gets a brush of the new colour too.
+        resources[key.Replace("Color", "Brush")] = new SolidColorBrush(ToColor(value));
     }
 
     /// <summary>

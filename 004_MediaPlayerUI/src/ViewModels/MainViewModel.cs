@@ -1059,7 +1059,11 @@ public sealed class MainViewModel : ObservableObject
     {
         try
         {
-            Settings = await _settingsService.LoadAsync().ConfigureAwait(true);
+            var settings = await _settingsService.LoadAsync().ConfigureAwait(true);
+            // The default can only turn always-on-top on; it never clears a saved true value. It is
+            // merged before Settings is set, so the window is placed with the merged value.
+            settings.AlwaysOnTop = settings.DefaultAlwaysOnTop || settings.AlwaysOnTop;
+            Settings = settings;
             // A positive default volume takes priority; zero or less means "use the last session's
             // volume".
             AudioSettings.VolumeBoost = Settings.DefaultVolume > 0 ? Settings.DefaultVolume : Settings.LastVolume;
@@ -1076,8 +1080,6 @@ public sealed class MainViewModel : ObservableObject
             }
 
             SelectedPlaybackSpeed = Settings.DefaultPlaybackSpeed;
-            // The default can only turn always-on-top on; it never clears a saved true value.
-            Settings.AlwaysOnTop = Settings.DefaultAlwaysOnTop || Settings.AlwaysOnTop;
             ApplyTheme();
             NotifyImageSkinProperties();
             ApplyAudioSettings();
@@ -1164,7 +1166,7 @@ public sealed class MainViewModel : ObservableObject
     private async Task PlayPauseAsync()
     {
         // With nothing loaded, Play opens the selection instead of resuming.
-        if (_playback.Current is null && SelectedItem is not null)
+        if (_currentItem is null && SelectedItem is not null)
         {
             await PlaySelectedAsync().ConfigureAwait(true);
             return;
