@@ -18,6 +18,7 @@ public sealed class PlaybackService : IPlaybackService
     private Media? _loadedMedia;
     private ThreeDMode _threeDMode;
     private MediaInformation _mediaInformation = new();
+    private readonly object _mediaLock = new();
 
     public PlaybackService(ILogger<PlaybackService> logger)
     {
@@ -64,11 +65,14 @@ public sealed class PlaybackService : IPlaybackService
         cancellationToken.ThrowIfCancellationRequested();
         Current = item;
         // The previous media is released before the new one is created. _loadedMedia holds the
-        // only reference this class keeps.
-        _loadedMedia?.Dispose();
+        // only reference this class keeps. The lock keeps a running parse from reading it meanwhile.
+        Media media;
+        lock (_mediaLock)
+        {
+            _loadedMedia?.Dispose();
+            _loadedMedia = media = CreateMedia(item);
+        }
 
-        _loadedMedia = CreateMedia(item);
-        var media = _loadedMedia;
         // The 3D filters are media options, so they must be added before Play. They cannot be
         // changed on media that is already playing.
         ApplyThreeDMediaOptions(media);
@@ -171,8 +175,12 @@ public sealed class PlaybackService : IPlaybackService
             throw new FileNotFoundException("Subtitle file was not found.", filePath);
         }
 
-        // AddSlave takes a URI (file:///...), not a plain path.
-        InvokeIfExists(MediaPlayer, "AddSlave", MediaSlaveType.Subtitle, new Uri(Path.GetFullPath(filePath)).AbsoluteUri, true);
+        // AddSlave takes a URI (file:///...), not a plain path. It fails when no media is loaded.
+        if (InvokeIfExists(MediaPlayer, "AddSlave", MediaSlaveType.Subtitle, new Uri(Path.GetFullPath(filePath)).AbsoluteUri, true) is false)
+        {
+            throw new InvalidOperationException("LibVLC could not add the subtitle.");
+        }
+
         return Task.CompletedTask;
     }
 
@@ -297,7 +305,12 @@ public sealed class PlaybackService : IPlaybackService
     public void Dispose()
     {
         MediaPlayer.Dispose();
-        _loadedMedia?.Dispose();
+        lock (_mediaLock)
+        {
+            _loadedMedia?.Dispose();
+            _loadedMedia = null;
+        }
+
         _libVlc.Dispose();
     }
 
@@ -401,7 +414,17 @@ public sealed class PlaybackService : IPlaybackService
             _logger.LogDebug(exception, "Media parsing failed for {Source}", item.Source);
         }
 
-        _mediaInformation = BuildMediaInformation(media, item);
+        lock (_mediaLock)
+        {
+            // A newer open has disposed this media, and its information must not replace the newer item's.
+            if (media != _loadedMedia)
+            {
+                return;
+            }
+
+            _mediaInformation = BuildMediaInformation(media, item);
+        }
+
         PositionChanged?.Invoke(this, EventArgs.Empty);
     }
 

@@ -21,8 +21,16 @@ public sealed class PlaybackServiceTests : IDisposable
     [Fact]
     public async Task OpenPlaysALocalFileAndReportsItsInformation()
     {
+        // Each open disposes the media before it, whose parse may still be running.
+        var other = new MediaItem { Source = TestMedia.WriteY4m(_temp.File("other.y4m"), 32, 24, 25, 250) };
+        for (var round = 0; round < 5; round++)
+        {
+            await _playback.OpenAsync(other);
+            await _playback.OpenAsync(other);
+        }
+
         await TestMedia.OpenClipAsync(_playback, _temp);
-        await TestMedia.WaitFor(() => _playback.GetMediaInformation().Resolution != "Unknown");
+        await TestMedia.WaitFor(() => _playback.GetMediaInformation() is { FileName: "clip.y4m", Resolution: not "Unknown" });
 
         var info = _playback.GetMediaInformation();
         Assert.Equal(10000, _playback.Length);
@@ -62,9 +70,10 @@ public sealed class PlaybackServiceTests : IDisposable
     public async Task SubtitleFromAPathAddsATrackAndStopsCleanly()
     {
         var playback = new PlaybackService(NullLogger<PlaybackService>.Instance);
+        var srt = TestMedia.WriteSrt(_temp.File("clip.srt"));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => playback.AddSubtitleAsync(srt));
         await TestMedia.OpenClipAsync(playback, _temp, pause: true);
         await Assert.ThrowsAsync<FileNotFoundException>(() => playback.AddSubtitleAsync(_temp.File("missing.srt")));
-        var srt = TestMedia.WriteSrt(_temp.File("clip.srt"));
 
         await playback.AddSubtitleAsync(srt);
 

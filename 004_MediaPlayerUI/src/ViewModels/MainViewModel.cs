@@ -1251,8 +1251,15 @@ public sealed class MainViewModel : ObservableObject
 
         if (dialog.ShowDialog() == true)
         {
-            await _playback.AddSubtitleAsync(dialog.FileName).ConfigureAwait(true);
-            StatusText = $"Subtitle loaded: {Path.GetFileName(dialog.FileName)}";
+            try
+            {
+                await _playback.AddSubtitleAsync(dialog.FileName).ConfigureAwait(true);
+                StatusText = $"Subtitle loaded: {Path.GetFileName(dialog.FileName)}";
+            }
+            catch (Exception ex)
+            {
+                StatusText = $"Subtitle failed: {ex.Message}";
+            }
         }
     }
 
