@@ -728,6 +728,11 @@ public partial class MainWindow : Window
         ThreeDButton.ClearValue(System.Windows.Controls.Control.BackgroundProperty);
         ThreeDButton.ClearValue(System.Windows.Controls.Control.BorderBrushProperty);
         ThreeDButton.ClearValue(UIElement.EffectProperty);
+        if (active)
+        {
+            ThreeDButton.Background = System.Windows.Application.Current.Resources["PremiumActiveButtonBrush"] as Brush;
+            ThreeDButton.BorderBrush = System.Windows.Application.Current.Resources["AccentBrush"] as Brush;
+        }
     }
 
     /// <summary>

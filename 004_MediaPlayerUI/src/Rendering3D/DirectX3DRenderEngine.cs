@@ -60,7 +60,7 @@ public sealed class DirectX3DRenderEngine : IVideoRenderEngine, IVideo3DEngine
 
         if (!Supports(settings.Mode))
         {
-            settings.StatusMessage = "DirectX 3D renderer is using the experimental GPU shader path.";
+            settings.StatusMessage = $"DirectX 3D renderer does not support the 3D mode {settings.Mode}.";
             return new ThreeDRenderResult
             {
                 Applied = false,

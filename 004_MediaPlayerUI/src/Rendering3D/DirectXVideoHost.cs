@@ -214,12 +214,14 @@ public sealed class DirectXVideoHost : Grid, IDisposable
 
     /// <summary>
     /// Returns true even when Direct3D fails, because the catch switches to the bitmap fallback.
-    /// After that, _isInitialized is true, so later calls return early without retrying the GPU.
+    /// After that, _isInitialized is true, so later calls return early without retrying the GPU;
+    /// they only start the render timer again, which hiding or unloading stopped.
     /// </summary>
     public bool Initialize()
     {
         if (_isInitialized)
         {
+            _renderTimer.Start();
             return true;
         }
 
@@ -347,7 +349,8 @@ public sealed class DirectXVideoHost : Grid, IDisposable
 
     /// <summary>
     /// The test pattern holds two eyes side by side, so InputType is switched for this one render
-    /// and then restored.
+    /// and then restored. The timer stops so its next tick does not paint the checker over the
+    /// pattern; the next video frame or OpenMedia starts it again.
     /// </summary>
     public void ShowTestPattern()
     {
@@ -356,6 +359,7 @@ public sealed class DirectXVideoHost : Grid, IDisposable
         InputType = ThreeDRenderInputType.SideBySide;
         RenderBitmapFrame(CreateTestPatternFrame());
         InputType = originalInputType;
+        _renderTimer.Stop();
     }
 
     private void OnLoaded(object? sender, RoutedEventArgs e)
@@ -439,7 +443,8 @@ public sealed class DirectXVideoHost : Grid, IDisposable
                         y,
                         Math.Min(SurfaceWidth, x + squareSize),
                         Math.Min(SurfaceHeight, y + squareSize));
-                    _device.ColorFill(_surface, rect, color);
+                    // D3DImage shows the shader target when the shader pipeline is built.
+                    _device.ColorFill(_shaderTargetSurface ?? _surface, rect, color);
                 }
             }
 
@@ -470,7 +475,16 @@ public sealed class DirectXVideoHost : Grid, IDisposable
             _lastFrameHeight = frame.Height;
         }
 
-        Dispatcher.BeginInvoke(new Action(() => UpdateDebugText()), DispatcherPriority.Background);
+        // A frame starts the timer again if ShowTestPattern stopped it.
+        Dispatcher.BeginInvoke(new Action(() =>
+        {
+            if (IsVisible)
+            {
+                _renderTimer.Start();
+            }
+
+            UpdateDebugText();
+        }), DispatcherPriority.Background);
     }
 
     /// <summary>

@@ -632,7 +632,8 @@ public sealed class MainViewModel : ObservableObject
             // Sums the known durations. Items with an unknown length contribute TimeSpan.Zero, so
             // an all-unknown list shows "--:--:--".
             var total = Playlist.Aggregate(TimeSpan.Zero, (current, item) => current + item.Duration);
-            var durationText = total > TimeSpan.Zero ? total.ToString(@"hh\:mm\:ss") : "--:--:--";
+            // Whole hours are written out, so a list over a day long shows 25:00:00, not 01:00:00.
+            var durationText = total > TimeSpan.Zero ? $"{(int)total.TotalHours:00}:{total:mm\\:ss}" : "--:--:--";
             return $"{Playlist.Count} item{(Playlist.Count == 1 ? string.Empty : "s")} | {durationText}";
         }
     }
@@ -745,11 +746,13 @@ public sealed class MainViewModel : ObservableObject
     /// <summary>
     /// Opens SelectedItem at its resume position, then marks it current, optionally auto-loads a
     /// sidecar subtitle and records it in recent files. ConfigureAwait(true) keeps the continuation
-    /// on the UI thread for these bound updates.
+    /// on the UI thread for these bound updates. The item is taken once, so a selection changed
+    /// while it opens does not change which item is marked.
     /// </summary>
     public async Task PlaySelectedAsync()
     {
-        if (SelectedItem is null)
+        var item = SelectedItem;
+        if (item is null)
         {
             StatusText = "Select a media item to play.";
             return;
@@ -760,15 +763,15 @@ public sealed class MainViewModel : ObservableObject
             StatusText = "Opening media...";
             // If OpenAsync throws, the item is not marked current or added to recents; only the
             // status text reports the error.
-            await _playback.OpenAsync(SelectedItem, SelectedItem.ResumePosition).ConfigureAwait(true);
+            await _playback.OpenAsync(item, item.ResumePosition).ConfigureAwait(true);
 
-            MarkCurrentItem(SelectedItem);
+            MarkCurrentItem(item);
             if (Settings.AutoLoadSubtitles)
             {
-                AutoLoadSubtitle(SelectedItem);
+                await AutoLoadSubtitle(item).ConfigureAwait(true);
             }
 
-            AddRecent(SelectedItem.Source);
+            AddRecent(item.Source);
             StatusText = "Playback started";
             RefreshTrackLists();
             RefreshMediaInformation();
@@ -779,7 +782,7 @@ public sealed class MainViewModel : ObservableObject
         }
         catch (Exception ex)
         {
-            _logger.LogWarning(ex, "Could not open media {Source}", SelectedItem.Source);
+            _logger.LogWarning(ex, "Could not open media {Source}", item.Source);
             StatusText = $"Unable to open file: {ex.Message}";
         }
     }
@@ -1120,9 +1123,8 @@ public sealed class MainViewModel : ObservableObject
             return;
         }
 
-        // Walks every subfolder. An inaccessible directory makes enumeration throw out of this
-        // command.
-        var files = Directory.EnumerateFiles(dialog.SelectedPath, "*.*", SearchOption.AllDirectories)
+        // Walks every subfolder, hidden ones too, and skips those it may not read.
+        var files = Directory.EnumerateFiles(dialog.SelectedPath, "*.*", new EnumerationOptions { RecurseSubdirectories = true, AttributesToSkip = 0 })
             .Where(MediaFormatHelper.IsSupportedMediaFile);
         await AddFilesAsync(files).ConfigureAwait(true);
     }
@@ -1706,7 +1708,7 @@ public sealed class MainViewModel : ObservableObject
         }
     }
 
-    private void AutoLoadSubtitle(MediaItem item)
+    private async Task AutoLoadSubtitle(MediaItem item)
     {
         if (MediaFormatHelper.IsNetworkSource(item.Source) || string.IsNullOrWhiteSpace(item.Source))
         {
@@ -1728,8 +1730,15 @@ public sealed class MainViewModel : ObservableObject
 
         if (candidate is not null)
         {
-            _ = _playback.AddSubtitleAsync(candidate);
-            StatusText = $"Auto-loaded subtitle: {Path.GetFileName(candidate)}";
+            try
+            {
+                await _playback.AddSubtitleAsync(candidate).ConfigureAwait(true);
+                StatusText = $"Auto-loaded subtitle: {Path.GetFileName(candidate)}";
+            }
+            catch (Exception ex)
+            {
+                StatusText = $"Subtitle failed: {ex.Message}";
+            }
         }
     }
 
