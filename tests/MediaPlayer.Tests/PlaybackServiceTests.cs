@@ -23,9 +23,8 @@ public sealed class PlaybackServiceTests : IDisposable
     {
         // Each open disposes the media before it, whose parse may still be running.
         var other = new MediaItem { Source = TestMedia.WriteY4m(_temp.File("other.y4m"), 32, 24, 25, 250) };
-        for (var round = 0; round < 5; round++)
+        for (var round = 0; round < 30; round++)
         {
-            await _playback.OpenAsync(other);
             await _playback.OpenAsync(other);
         }
 
