@@ -10,7 +10,7 @@ namespace MediaPlayer.Services;
 /// Saves and loads playlists in M3U and XSPF. Loaded items carry only a source, a title and a kind;
 /// duration is never read back.
 /// </summary>
-public sealed class PlaylistService : MediaPlayer.Core.IPlaylistService {
+public sealed class PlaylistService : IPlaylistService {
     public async Task SaveM3uAsync(IEnumerable<MediaItem> items, string filePath, CancellationToken cancellationToken = default) {
         // The M3U header must be the first line. Each item then takes two lines, an EXTINF line
         // and its source line.

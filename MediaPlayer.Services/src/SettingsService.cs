@@ -7,7 +7,7 @@ namespace MediaPlayer.Services;
 /// <summary>
 /// Keeps AppSettings as indented JSON in one file under the user's application data folder.
 /// </summary>
-public sealed class SettingsService : MediaPlayer.Core.ISettingsService {
+public sealed class SettingsService : ISettingsService {
     private readonly string _settingsPath;
     private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true };
 

@@ -7,7 +7,7 @@ namespace MediaPlayer.Services;
 /// <summary>
 /// Reports RedCyanAnaglyph as the only supported capability.
 /// </summary>
-public sealed class LibVlcVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
+public sealed class LibVlcVideo3DEngine : IVideo3DEngine {
     private readonly IPlaybackService _playback;
     private readonly ILogger<LibVlcVideo3DEngine> _logger;
 
@@ -88,7 +88,7 @@ public sealed class LibVlcVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
 /// <summary>
 /// Supports nothing. Apply never changes playback and always reports not applied.
 /// </summary>
-public sealed class ShaderVideo3DEngine : MediaPlayer.Core.IVideo3DEngine {
+public sealed class ShaderVideo3DEngine : IVideo3DEngine {
     public bool Supports(Video3DCapability capability) {
         return false;
     }

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using MediaPlayer.Models;
 using MediaPlayer.UI.ViewModels;
-using MediaPlayer;
 
 namespace MediaPlayer.UI;
 
@@ -740,12 +739,11 @@ public partial class MainWindow : Window
     /// </summary>
     private static DoubleAnimation CreatePanelAnimation(double to)
     {
-        var animation = new DoubleAnimation
+        return new DoubleAnimation
         {
             To = to,
             Duration = TimeSpan.FromMilliseconds(260),
             EasingFunction = new CubicEase { EasingMode = EasingMode.EaseOut }
         };
-        return animation;
     }
 }

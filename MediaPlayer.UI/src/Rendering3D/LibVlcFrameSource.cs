@@ -194,10 +194,10 @@ public sealed class LibVlcFrameSource : IDisposable
 
         // Directory paths get a trailing separator so the Uri refers to the folder itself, for
         // example a disc folder.
-        var fullPath = Directory.Exists(source)
+        var uri = Directory.Exists(source)
             ? new Uri(Path.GetFullPath(source.EndsWith(Path.DirectorySeparatorChar) ? source : source + Path.DirectorySeparatorChar))
             : new Uri(Path.GetFullPath(source));
-        return new Media(_libVlc, fullPath);
+        return new Media(_libVlc, uri);
     }
 
     /// <summary>

@@ -376,7 +376,7 @@ public sealed class MainViewModel : ObservableObject
             return "pack://application:,,,/Assets/ReachVideoStudioLogo.png";
         }
     }
-    public bool IsDepthControlEnabled => _video3DEngine.Supports(MediaPlayer.Models.Video3DCapability.DepthAdjustment);
+    public bool IsDepthControlEnabled => _video3DEngine.Supports(Video3DCapability.DepthAdjustment);
     public string ThreeDStatusText => _video3DEngine.GetStatus(ThreeDSettings);
     /// <summary>
     /// On a real change, this rewrites the 3D status texts and mirrors the new status message into
@@ -768,7 +768,7 @@ public sealed class MainViewModel : ObservableObject
             MarkCurrentItem(item);
             if (Settings.AutoLoadSubtitles)
             {
-                await AutoLoadSubtitle(item).ConfigureAwait(true);
+                await AutoLoadSubtitleAsync(item).ConfigureAwait(true);
             }
 
             AddRecent(item.Source);
@@ -983,15 +983,10 @@ public sealed class MainViewModel : ObservableObject
         _ = _video3DEngine.Apply(ThreeDSettings);
 
         ThreeDRenderSettings.StatusMessage = "Select Experimental 3D Renderer to use depth, SBS, Top-Bottom, and simulated 3D.";
-        var legacyResult = new ThreeDRenderResult
-        {
-            Applied = IsDirectXRendererSelected,
-            StatusMessage = ThreeDRenderSettings.StatusMessage
-        };
         return new Video3DResult
         {
-            Applied = legacyResult.Applied,
-            Message = legacyResult.StatusMessage
+            Applied = IsDirectXRendererSelected,
+            Message = ThreeDRenderSettings.StatusMessage
         };
     }
 
@@ -1352,7 +1347,7 @@ public sealed class MainViewModel : ObservableObject
         // the old selection was not Off.
         SelectedThreeDMode = ThreeDMode.Off;
         SelectedRendererKind = RendererKind.LibVlc;
-        ThreeDRenderSettings.InputType = MediaPlayer.UI.Rendering3D.ThreeDRenderInputType.Normal2D;
+        ThreeDRenderSettings.InputType = ThreeDRenderInputType.Normal2D;
         ApplyThreeDSettings();
         OnPropertyChanged(nameof(ThreeDStatusText));
         OnPropertyChanged(nameof(ThreeDRenderStatusText));
@@ -1371,7 +1366,7 @@ public sealed class MainViewModel : ObservableObject
         ThreeDRenderSettings.Mode = MediaPlayer.UI.Rendering3D.ThreeDMode.Off;
         ThreeDRenderSettings.Depth = 35;
         ThreeDRenderSettings.Intensity = 45;
-        ThreeDRenderSettings.InputType = MediaPlayer.UI.Rendering3D.ThreeDRenderInputType.Normal2D;
+        ThreeDRenderSettings.InputType = ThreeDRenderInputType.Normal2D;
         ThreeDRenderSettings.IsEnabled = false;
         SelectedRendererKind = RendererKind.LibVlc;
         IsSimpleTwoDToThreeDActive = false;
@@ -1708,7 +1703,7 @@ public sealed class MainViewModel : ObservableObject
         }
     }
 
-    private async Task AutoLoadSubtitle(MediaItem item)
+    private async Task AutoLoadSubtitleAsync(MediaItem item)
     {
         if (MediaFormatHelper.IsNetworkSource(item.Source) || string.IsNullOrWhiteSpace(item.Source))
         {
